@@ -37,6 +37,9 @@ namespace jsonopc.Tests
         public void GetPrintsGroupedValues() => Assert.Contains("> " + Values + "\n", Run(Connect, "get " + Query));
 
         [Fact]
+        public void ReadPrintsWhatGetPrints() => Assert.Contains("> " + Values + "\n", Run(Connect, "read " + Query));
+
+        [Fact]
         public void DisconnectEndsReads() =>
             Assert.Contains("Server disconnected.\n> Not connected", Run(Connect, "disconnect", "get " + Query));
 

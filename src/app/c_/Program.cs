@@ -191,6 +191,7 @@ Options for: connect
                                 Disconnect();
                                 break;
                             case "get":
+                            case "read":
                                 Get(input.Params);
                                 break;
                             default:
