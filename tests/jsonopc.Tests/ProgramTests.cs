@@ -12,7 +12,7 @@ namespace jsonopc.Tests
 
         public ProgramTests()
         {
-            var dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            var dir = Path.Combine(Path.GetTempPath(), "jsonopc.Tests");
             Directory.CreateDirectory(dir);
             File.WriteAllText(Path.Combine(dir, "Sim.json"), "{\"Tank.Level\":42,\"Tank.Name\":\"north\",\"Pump.On\":true,\"Pump.Rate\":2.5}");
             Environment.SetEnvironmentVariable("OPCDA_SIM_DIR", dir);
