@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 
 namespace jsonopc
 {
@@ -9,7 +10,7 @@ namespace jsonopc
 
         private Param[] ParseQuery(string query)
         {
-            var array = query.Split('-');
+            var array = Regex.Split(query, @"(?:^|\s)-(?=[a-zA-Z])");
             var data = new Param[array.Length-1];
             var j = 0;
 

@@ -82,7 +82,7 @@ namespace jsonopc
                 return;
             }
 
-            var itemList = new SortedList<string, string>();
+            var itemList = new SortedList<Tuple<string, string>, string>();
             var data = new SortedList<string, SortedList<string, object>>();
             dynamic hosts = Json.Decode(json);
 
@@ -92,7 +92,7 @@ namespace jsonopc
 
                 foreach (var item in hosts["get"][host.Key])
                 {
-                    itemList.Add(item.Key, item.Value);
+                    itemList.Add(Tuple.Create(host.Key, item.Key), item.Value);
                     groupList.Add(item.Key, null);
                 }
 
@@ -108,11 +108,11 @@ namespace jsonopc
             var items = new Item[itemList.Count];
             var i = 0;
 
-            foreach (var group in data.Values)
+            foreach (var group in data)
             {
-                foreach (var key in group.Keys)
+                foreach (var key in group.Value.Keys)
                 {
-                    items[i] = new Item() { ItemName = itemList[key] };
+                    items[i] = new Item() { ItemName = itemList[Tuple.Create(group.Key, key)] };
                     i++;
                 }
             }
@@ -158,7 +158,7 @@ Options for: connect
 
             while (true)
             {
-                var line = Console.ReadLine().Trim();
+                var line = (Console.ReadLine() ?? "quit").Trim();
 
                 try
                 {
