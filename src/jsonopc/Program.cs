@@ -84,19 +84,19 @@ namespace jsonopc
 
             var itemList = new SortedList<Tuple<string, string>, string>();
             var data = new SortedList<string, SortedList<string, object>>();
-            dynamic hosts = Json.Decode(json);
+            dynamic request = Json.Decode(json);
 
-            foreach (var host in hosts["get"])
+            foreach (var group in request["get"])
             {
                 var groupList = new SortedList<string, object>();
 
-                foreach (var item in hosts["get"][host.Key])
+                foreach (var item in request["get"][group.Key])
                 {
-                    itemList.Add(Tuple.Create(host.Key, item.Key), item.Value);
+                    itemList.Add(Tuple.Create(group.Key, item.Key), item.Value);
                     groupList.Add(item.Key, null);
                 }
 
-                data.Add(host.Key, groupList);
+                data.Add(group.Key, groupList);
             }
 
             if (_opcServer == null || !_opcServer.IsConnected)
